@@ -165,9 +165,9 @@ public class MusicMixer : MonoBehaviour
                 float volume = volumes[i];
                 float lpf = CUTOFF_MAX;
                 if (ducked) {
-                    // Ducking muffles every track through the focus cutoff and applies the 0.75
-                    // factor; it takes priority over focus.
-                    volume = volume / 0.75f;
+                    // Ducking muffles every track through the focus cutoff and lowers it to 0.75 of
+                    // its volume; it takes priority over focus.
+                    volume = volume * 0.75f;
                     lpf = focusedCutoff * 1f;
                 } else if (focusedIndex > -1 && i != focusedIndex) {
                     // Focusing one instrument lowers and muffles all the other tracks, which makes
