@@ -107,7 +107,7 @@ public class BandMemberManager : MonoBehaviour
         rigidbody.velocity = direction;
         // The turn step grows with the angle left: at 90 degrees it is 20 degrees per second, and
         // it falls toward zero as the member faces its target.
-        float angle = Vector3.Angle(direction, transform.forward) / 180f * rotationSpeed * Time.deltaTime;
+        float angle = Vector3.Angle(direction, transform.forward) / 180f * rotationSpeed * Time.deltaTime * Mathf.Deg2Rad;
         Vector3 newDirection = Vector3.RotateTowards(transform.forward, direction.normalized, angle, 0f);
         transform.rotation = Quaternion.LookRotation(newDirection);
         meshRenderer.transform.rotation = Quaternion.LookRotation(newDirection);

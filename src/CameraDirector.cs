@@ -120,8 +120,8 @@ public class CameraDirector : MonoBehaviour
 
             // Optionally, look towards direction
             if (lookTowardsDirection) {
-                // Yaw is measured from world right, so a rig facing +X gets a rotation of zero.
-                var angle = Vector3.SignedAngle(Vector3.right, direction, Vector2.up);
+                // Yaw is measured from world forward, so a rig facing +Z gets a rotation of zero.
+                var angle = Vector3.SignedAngle(Vector3.forward, direction, Vector2.up);
                 transform.rotation = Quaternion.Euler(0f, angle, 0f);
             }
 

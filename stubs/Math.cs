@@ -139,6 +139,7 @@ namespace UnityEngine
 
     public static class Mathf
     {
+        public const float Deg2Rad = (float)(Math.PI / 180.0);
         public static int Abs(int value) => Math.Abs(value);
         public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Math.Clamp(t, 0f, 1f);

@@ -221,6 +221,10 @@ public class GameTests
         Assert.Equal(10f, SpeedAt(8f), 3);
         Assert.Equal(7.5f, SpeedAt(15f), 3);
         Assert.Equal(5f, SpeedAt(32f), 3);
+
+        Find<CameraDirector>().lookTowardsDirection = true;
+        Frames(1);
+        Assert.Equal(0f, Vector3.Distance(Vector3.forward, rig.transform.forward), 3);
     }
 
     [Fact]
