@@ -121,7 +121,7 @@ public class CameraDirector : MonoBehaviour
             // Optionally, look towards direction
             if (lookTowardsDirection) {
                 // Yaw is measured from world forward, so a rig facing +Z gets a rotation of zero.
-                var angle = Vector3.SignedAngle(Vector3.forward, direction, Vector2.up);
+                var angle = Vector3.SignedAngle(Vector3.forward, direction, Vector3.up);
                 transform.rotation = Quaternion.Euler(0f, angle, 0f);
             }
 
@@ -148,7 +148,7 @@ public class CameraDirector : MonoBehaviour
         for (int i = 1; i < route.Length; i++) {
             Vector3 from = ToStreetLevel(route[i - 1]);
             Vector3 to = ToStreetLevel(route[i]);
-            Debug.DrawLine(from, ToStreetLevel(route[i]), Color.green);
+            Debug.DrawLine(from, to, Color.green);
             Debug.DrawLine(from + new Vector3(1f, 0f, -1f), to + new Vector3(1f, 0f, -1f), Color.green);
             Debug.DrawLine(from + new Vector3(-1f, 0f, 1f), to + new Vector3(-1f, 0f, 1f), Color.green);
             Debug.DrawLine(from + new Vector3(2f, 0f, -2f), to + new Vector3(2f, 0f, -2f), Color.green);

@@ -4,15 +4,6 @@ using System;
 
 namespace UnityEngine
 {
-    public struct Vector2
-    {
-        public float x, y;
-
-        public static Vector2 up => new Vector2 { y = 1f };
-
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
-    }
-
     public struct Vector3
     {
         public float x, y, z;
