@@ -116,7 +116,7 @@ public class MusicMixer : MonoBehaviour
     public void SetTrackVolume(int trackIndex, int membersCount, int membersTotal) {
         // A zero total divides by zero and gives NaN, so only types with starting members should
         // call this.
-        float volume = (float)membersCount / (float)membersTotal;
+        float volume = (float)membersCount / membersTotal;
         SetTrackVolume(trackIndex, volume);
     }
 
@@ -168,7 +168,7 @@ public class MusicMixer : MonoBehaviour
                     // Ducking muffles every track through the focus cutoff and lowers it to 0.75 of
                     // its volume; it takes priority over focus.
                     volume = volume * 0.75f;
-                    lpf = focusedCutoff * 1f;
+                    lpf = focusedCutoff;
                 } else if (focusedIndex > -1 && i != focusedIndex) {
                     // Focusing one instrument lowers and muffles all the other tracks, which makes
                     // the focused one stand out.
