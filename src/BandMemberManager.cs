@@ -282,9 +282,7 @@ public class BandMemberManager : MonoBehaviour
         
         // Viewport space is 0 to 1; the 0.1 margin lets a member sit slightly outside the edge
         // before it counts as gone.
-        bool isInCamera = ((cameraPoint.x + deathprecision >= 0f) && (cameraPoint.x - deathprecision <= 1f) && (cameraPoint.y + deathprecision >= 0f) && (cameraPoint.y - deathprecision <= 1f));
-
-        return isInCamera;
+        return (cameraPoint.x + deathprecision >= 0f) && (cameraPoint.x - deathprecision <= 1f) && (cameraPoint.y + deathprecision >= 0f) && (cameraPoint.y - deathprecision <= 1f);
     }
 
     private void die() {

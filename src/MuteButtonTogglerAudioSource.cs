@@ -32,7 +32,6 @@ public class MuteButtonTogglerAudioSource : MonoBehaviour
             // The saved state is applied at startup so the icon and sound match the player's last
             // choice.
             audioSource.mute = mutePersister.Get();
-            UpdateIcon();
         }
         UpdateIcon();
     }
